@@ -66,7 +66,7 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
             return mjPaishis;
         }
 
-        public void CheckChongfuCar(List<GranPaishiRecord_Ch> mjPaishis)
+        public void CheckChongfuCar(ref List<GranPaishiRecord_Ch> mjPaishis)
         {
 
             List<GranPaishiRecord_Ch> tmp = new List<GranPaishiRecord_Ch>();
@@ -78,12 +78,12 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
             for (int i = 1; i <= mjPaishis.Count - 1; i++)
             {
 
-                if ((mjPaishis[i - 1].车牌.Trim() == mjPaishis[i].车牌.Trim()) && (DateTime.Parse(mjPaishis[i - 1].通行时间).Subtract(DateTime.Parse(mjPaishis[i].通行时间)).Duration().Minutes <= 1))
+                if ((mjPaishis[i - 1].车牌.Trim() == mjPaishis[i].车牌.Trim()) && (DateTime.Parse(mjPaishis[i - 1].通行时间).Subtract(DateTime.Parse(mjPaishis[i].通行时间)).Duration().TotalMinutes <= 1))
                 {
                     continue;
                 }
 
-                if ((mjPaishis[i - 1].车牌.Trim() == mjPaishis[i].车牌.Trim()) && (DateTime.Parse(mjPaishis[i - 1].通行时间).Subtract(DateTime.Parse(mjPaishis[i].通行时间)).Duration().Minutes <= 5) && (mjPaishis[i - 1].门架编号 == mjPaishis[i].门架编号))
+                if ((mjPaishis[i - 1].车牌.Trim() == mjPaishis[i].车牌.Trim()) && (DateTime.Parse(mjPaishis[i - 1].通行时间).Subtract(DateTime.Parse(mjPaishis[i].通行时间)).Duration().TotalMinutes <= 5) && (mjPaishis[i - 1].门架编号 == mjPaishis[i].门架编号))
                 {
                     continue;
                 }
