@@ -69,7 +69,18 @@ namespace Dradanor.Tests
         [Fact]
         public void GetLog_DengluBeiJujueDeMenjiaBuJi()
         {
-            Assert.Equal(new[] { Menjia1 + " 2026-12-09 08 2", Menjia1 + " 2026-12-09 09 1" }, GetLog("cuowumima"));
+            StringWriter shuchu = new StringWriter();
+            TextWriter yuan = Console.Out;
+            Console.SetOut(shuchu);
+            try
+            {
+                Assert.Equal(new[] { Menjia1 + " 2026-12-09 08 2", Menjia1 + " 2026-12-09 09 1" }, GetLog("cuowumima"));
+            }
+            finally
+            {
+                Console.SetOut(yuan);
+            }
+            Assert.Contains("127.0.0.3失败:127.0.0.3连接失败:", shuchu.ToString());
         }
     }
 }

@@ -45,6 +45,7 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Auto
                 {
                     paishis.AddRange(item.paishi_s);
                 }
+                else Console.WriteLine(item.IP + "失败:" + item.msg);
             }
             List<resultmsg> ret = new List<resultmsg>();
 
