@@ -21,16 +21,16 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Auto
             List<Get.GranConnetMsg> connetMsgs = Get.CreateConneStr(riqi);
             object lockdb = new object();
 
-            List<runResult> getRsultList = new List<runResult>();
-            int countoii = 0;
+            List<runResult> getResultList = new List<runResult>();
+            int count = 0;
             Parallel.ForEach(connetMsgs, con =>
            {
                runResult one = OneIpGetLogControl(con);
                lock (lockdb)
                {
-                   getRsultList.Add(one);
-                   countoii++;
-                   Console.WriteLine(con.ip + "成功" + countoii.ToString());
+                   getResultList.Add(one);
+                   count++;
+                   Console.WriteLine(con.ip + "成功" + count.ToString());
                }
            }
            );
@@ -39,7 +39,7 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Auto
             List<GranTranRecord_Ch> passs = new List<GranTranRecord_Ch>();
             List<GranPaishiRecord_Ch> paishis = new List<GranPaishiRecord_Ch>();
 
-            foreach (var item in getRsultList)
+            foreach (var item in getResultList)
             {
                 if (item.result)
                 {
@@ -49,17 +49,17 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Auto
             }
             List<resultmsg> ret = new List<resultmsg>();
 
-            paishis.GroupBy(jl=>jl.门架编号).ToList().ForEach(jl=> {
+            paishis.GroupBy(jl=>jl.门架编号).ToList().ForEach(menjia=> {
 
-                jl.GroupBy(o => DateTime.Parse(o.通行时间).Date).ToList().ForEach(op => {
+                menjia.GroupBy(o => DateTime.Parse(o.通行时间).Date).ToList().ForEach(tian => {
 
-                    op.GroupBy(pp => DateTime.Parse(pp.通行时间).Hour).ToList().ForEach(ioo
+                    tian.GroupBy(pp => DateTime.Parse(pp.通行时间).Hour).ToList().ForEach(xiaoshi
                         => {
                             resultmsg one = new resultmsg();
-                            one.门架编号 = jl.Key.Trim();
-                            one.小时= DateTime.Parse(ioo.First().通行时间).ToString("HH");
-                            one.日期 = op.Key.ToString("yyyy-MM-dd");
-                            one.牌识数量 = ioo.Select(i => i.车牌).Distinct().Count();
+                            one.门架编号 = menjia.Key.Trim();
+                            one.小时= DateTime.Parse(xiaoshi.First().通行时间).ToString("HH");
+                            one.日期 = tian.Key.ToString("yyyy-MM-dd");
+                            one.牌识数量 = xiaoshi.Select(i => i.车牌).Distinct().Count();
                             ret.Add(one);
                         });
                     
@@ -169,7 +169,7 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Auto
                 msg = "";
 
                 if (!zhixing.DownloadFile(riqi, filename, dizhi + filename, ref msg)) return null;
-                List<string> filenames = DecompessFile(zhixing, dizhi + filename, dizhi, ref msg);
+                List<string> filenames = DecompressFile(zhixing, dizhi + filename, dizhi, ref msg);
                 return filenames;
             }
             /// <summary>
@@ -179,7 +179,7 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Auto
             /// <param name="filename">文件名</param>
             /// <param name="dizhi">解压到的位置</param>
             /// <param name="msg">返回消息</param>
-            private List<string> DecompessFile(GetLogControl zhixing, string filename, string dizhi, ref string msg)
+            private List<string> DecompressFile(GetLogControl zhixing, string filename, string dizhi, ref string msg)
             {
                 msg = "";
                 List<string> filenames = new List<string>();
