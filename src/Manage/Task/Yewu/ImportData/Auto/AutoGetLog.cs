@@ -1,4 +1,3 @@
-using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -78,8 +77,8 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Auto
         private runResult OneIpGetLogControl(Get.GranConnetMsg connetMsg)
 
         {
-            List<GranTranRecord_Ch> passs = new List<GranTranRecord_Ch>();
-            List<GranPaishiRecord_Ch> paishis = new List<GranPaishiRecord_Ch>();
+            List<GranTranRecord_Ch> passs;
+            List<GranPaishiRecord_Ch> paishis;
             GranDataToLs granDataToLs = new GranDataToLs();
             string msg = "";
             if (!granDataToLs.GranDataToLsControl(connetMsg.riqi, connetMsg.granid, connetMsg.ip, connetMsg.username, connetMsg.password, connetMsg.weizhi, ref msg, out passs, out paishis))
@@ -133,7 +132,7 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Auto
                 string riqistr = riqi.ToString("yyyyMMdd");
                 GetLogControl zhixing = new GetLogControl();
                 List<string> filenamelist = new List<string>();
-                string dizhi = weizhi + "/log/" + riqi.ToString("yyyyMMdd") + "/" + ip + "/";          //下载到本地的路径
+                string dizhi = weizhi + "/log/" + riqistr + "/" + ip + "/";          //下载到本地的路径
                 if (!zhixing.ConnectBySsh(ip, 22, username, password, ref msg)) return false;
 
                 if (!zhixing.GetListFileNameS(riqi, false, ref msg, ref filenamelist)) return false;
@@ -205,9 +204,9 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Auto
                     strbui.Append(File.ReadAllText(filenames[i]));
                 }
                 string[] nowstrs = Regex.Split(strbui.ToString(), "PASSID:",
-                    System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    RegexOptions.IgnoreCase);
                 string[] lastdaystrs = Regex.Split(lastNr + nowstrs.First(), "PASSID:",
-                    System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    RegexOptions.IgnoreCase);
 
                 List<GranTranRecord_Ch> nowdaypasss = new GranTranRecord().GetRecordByLog(nowstrs, rq);//今日的流水数据
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 
 using Dradanor.DB.DataStruct.Gran;
@@ -237,8 +236,6 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
 
         private string GetTime(string nr, ref int gb)
         {
-            int q = gb;
-
             int b = gb;
 
             b = nr.IndexOf("批次缓存:1[", b - 7) + 7;
@@ -265,8 +262,6 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
 
         private string GetJiezhi(string nr, ref int gb)
         {
-            int q = gb;
-
             int b = gb;
 
 
@@ -289,8 +284,6 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
 
         private string GetMac(string nr, ref int gb)
         {
-            int q = gb;
-
             int b = gb;
 
             int start = 0;
@@ -312,8 +305,6 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
 
         private string GetCarPlate(string nr, ref int gb)
         {
-            int q = gb;
-
             int b = gb;
 
             int start = nr.IndexOf("车牌号:", gb - 4) + 4;
@@ -328,8 +319,6 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
 
         private string GetCarType(string nr, ref int gb)
         {
-            int q = gb;
-
             int b = gb;
 
             int start = nr.IndexOf("车型:", gb - 3) + 3;
@@ -377,7 +366,6 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
                 }
                 else
                 {
-                    q = gb;
                     b = gb;
 
                     while (nr.Substring(b - 6, 6) != "复合交易失败" && b - gb < 30)
@@ -403,8 +391,6 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
 
         private string GetJyTeqing(string nr, ref int gb)
         {
-            int q = gb;
-
             int b = gb;
 
             int start = nr.IndexOf("交易特情:", gb - 5) + 5;
@@ -419,8 +405,6 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
 
         private string GetJeYingshou(string nr, ref int gb)
         {
-            int q = gb;
-
             int b = gb;
 
             int start = nr.IndexOf("应收金额:", gb - 5) + 5;
@@ -435,8 +419,6 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
 
         private string GetJeYouhui(string nr, ref int gb)
         {
-            int q = gb;
-
             int b = gb;
 
             int start = nr.IndexOf("优惠金额:", gb - 5) + 5;
@@ -451,8 +433,6 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
 
         private string GetJeJiaoyi(string nr, ref int gb)
         {
-            int q = gb;
-
             int b = gb;
 
             int start = nr.IndexOf("交易金额:", gb - 5) + 5;
@@ -467,8 +447,6 @@ namespace Dradanor.Manage.Task.Yewu.ImportData.Man
 
         private string GetJeShiji(string nr, ref int gb)
         {
-            int q = gb;
-
             int b = gb;
 
             int start = nr.IndexOf("实际扣款:", gb - 5) + 5;
